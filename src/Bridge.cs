@@ -22,7 +22,9 @@ internal static class Bridge
                 ".",
                 "faberdesk-input-" + id.ToString("N"),
                 PipeDirection.InOut,
-                PipeOptions.None))
+                // Windows runs calls on a synchronous pipe handle one at a time, so a write would
+                // wait behind the reader thread's pending read.
+                PipeOptions.Asynchronous))
             {
                 // Blocks up to 150000 ms (150 s) for the server end; a TimeoutException then
                 // reaches the outer catch and exit code 1.
